@@ -86,7 +86,11 @@ namespace AunpEx.User
                 return false;
             }
 
-            // Hashtable.Add throws an ArgumentException when this LoginID is already present.
+            if (mFriend.ContainsKey(friend.LoginID))
+            {
+                return false;
+            }
+
             mFriend.Add(friend.LoginID, friend);
 
             return true;
