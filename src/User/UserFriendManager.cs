@@ -26,7 +26,8 @@ namespace AunpEx.User
         public delegate void onUserFriendManageResult(int error, STEP step);
         /// <summary>
         /// Number of add or remove requests still waiting for a reply; FRIEND_SUCCESS fires when it
-        /// reaches 0.
+        /// reaches 0. The first error reported sets it to 0, so later replies of that sync stay
+        /// silent.
         /// </summary>
         private int mPacketCount;
         private BaseUser mMyInfo;
@@ -226,10 +227,11 @@ namespace AunpEx.User
                 {
                     if (packet.getError() != 0)
                     {
-                        if (mCallbackResult != null)
+                        if (mCallbackResult != null && mPacketCount > 0)
                         {
                             mCallbackResult(packet.getError(), STEP.FRIEND_ADD);
                         }
+                        mPacketCount = 0;
                         return;
                     }
 
@@ -238,10 +240,11 @@ namespace AunpEx.User
                 {
                     if (packet.getError() != 0)
                     {
-                        if (mCallbackResult != null)
+                        if (mCallbackResult != null && mPacketCount > 0)
                         {
                             mCallbackResult(packet.getError(), STEP.FRIEND_REMOVE);
                         }
+                        mPacketCount = 0;
                         return;
                     }
 
