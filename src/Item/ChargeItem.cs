@@ -35,7 +35,7 @@ namespace AunpEx.Item
 
         /// <summary>
         /// Estimated server time, moved forward by the local time that has passed since
-        /// oldTimeMillis.
+        /// oldLocalTime.
         /// </summary>
         private DateTime nowDate;
         /// <summary>
@@ -52,7 +52,7 @@ namespace AunpEx.Item
         /// Local clock reading that matches nowDate; it is used to measure how much local time has
         /// passed.
         /// </summary>
-        private DateTime oldTimeMillis;
+        private DateTime oldLocalTime;
         /// <summary>
         /// Zero means there is no cap; every cap check tests for zero first.
         /// </summary>
@@ -128,7 +128,7 @@ namespace AunpEx.Item
                 oldDate = oldDate.AddSeconds(-(sub.getAttr()));
             }
     
-            oldTimeMillis = DateTime.Now;
+            oldLocalTime = DateTime.Now;
 
             isLoad = true;
         }
@@ -192,7 +192,7 @@ namespace AunpEx.Item
                 }
             }
             // nowDate itself is not moved here; only Update advances it.
-            DateTime nowTime = nowDate + (DateTime.Now - oldTimeMillis);
+            DateTime nowTime = nowDate + (DateTime.Now - oldLocalTime);
 
             long diffTime = ((nowTime.Ticks - oldDate.Ticks) / TimeSpan.TicksPerSecond);
             return (int)(diffTime % chargeSec);
@@ -213,9 +213,9 @@ namespace AunpEx.Item
             }
 
             int state = UPDATE_STATE_NONE;
-            DateTime nowTimeMillis = DateTime.Now;
+            DateTime nowLocalTime = DateTime.Now;
 
-            nowDate = nowDate + (nowTimeMillis - oldTimeMillis);
+            nowDate = nowDate + (nowLocalTime - oldLocalTime);
 
             if (itemMaxCount != 0)
             {
@@ -224,7 +224,7 @@ namespace AunpEx.Item
                     // At the cap the interval keeps restarting, so time spent full never turns
                     // into units after spending.
                     oldDate = nowDate;
-                    oldTimeMillis = nowTimeMillis;
+                    oldLocalTime = nowLocalTime;
                     return UPDATE_STATE_MAXCOUNT;
                 }
             }
@@ -270,7 +270,7 @@ namespace AunpEx.Item
 
             // Runs on both the no-charge path and the charge path, so local time is never counted
             // twice.
-            oldTimeMillis = nowTimeMillis;
+            oldLocalTime = nowLocalTime;
             return state;
         }
 
