@@ -106,7 +106,7 @@ namespace AunpEx.Item
             if (main == null)
             {
                 chargeItem.setCount(itemMaxCount);
-                sendItemDataPacket(UPDATE_STATE_MAXCOUNT, itemMaxCount, 0);
+                sendItemDataPacket(1, itemMaxCount, 0);
             }
             else
             {
