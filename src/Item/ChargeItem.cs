@@ -85,7 +85,7 @@ namespace AunpEx.Item
 
             // Both items are copied, so later changes to the caller's objects do not affect this
             // instance.
-            this.chargeItem = new  BaseItem(chargeItem);
+            this.chargeItem = new BaseItem(chargeItem);
             this.timeItem = new BaseItem(timeItem);
 
             this.itemMaxCount = itemMaxCount;
@@ -125,9 +125,9 @@ namespace AunpEx.Item
                 oldDate = TimeUtils.getServerTimeToDate(sub.getRegtime());
                 // The time item's attr holds the seconds already spent in the interval. Example:
                 // regtime 12:00:00 with attr 40 gives an interval that began at 11:59:20.
-                oldDate = oldDate.AddSeconds(-(sub.getAttr()));
+                oldDate = oldDate.AddSeconds(-sub.getAttr());
             }
-    
+
             oldLocalTime = DateTime.Now;
 
             isLoad = true;
@@ -194,7 +194,7 @@ namespace AunpEx.Item
             // nowDate itself is not moved here; only Update advances it.
             DateTime nowTime = nowDate + (DateTime.Now - oldLocalTime);
 
-            long diffTime = ((nowTime.Ticks - oldDate.Ticks) / TimeSpan.TicksPerSecond);
+            long diffTime = (nowTime.Ticks - oldDate.Ticks) / TimeSpan.TicksPerSecond;
             return (int)(diffTime % chargeSec);
         }
 
@@ -229,7 +229,7 @@ namespace AunpEx.Item
                 }
             }
 
-            long diffTime = ((nowDate.Ticks - oldDate.Ticks) / TimeSpan.TicksPerSecond);
+            long diffTime = (nowDate.Ticks - oldDate.Ticks) / TimeSpan.TicksPerSecond;
 
             // Example: chargeSec 300 and diffTime 700 give 2 units, with 100 seconds carried over.
             long chargeCount = diffTime / chargeSec;
@@ -302,11 +302,11 @@ namespace AunpEx.Item
             packet.setmCallbackResult(this.onCallbackResult);
             packet.setAuthId(authID);
 
-                        packet.addItem(oper, chargeItem.getType(),
-                    chargeItem.getId(), 0, itemcount);
-                packet.addItem(0, timeItem.getType(),
-                        timeItem.getId(), time, 0);
-            
+            packet.addItem(oper, chargeItem.getType(),
+                chargeItem.getId(), 0, itemcount);
+            packet.addItem(0, timeItem.getType(),
+                timeItem.getId(), time, 0);
+
             AunpManager.Instance().addRequest(packet);
 
             return true;
@@ -365,8 +365,8 @@ namespace AunpEx.Item
                     ItemResult item = dataPacket.getResult(i);
                     if (chargeItem.getId() == item.getId())
                     {
-                       // The server's count replaces the local one.
-                       chargeItem.setCount(item.getCount());
+                        // The server's count replaces the local one.
+                        chargeItem.setCount(item.getCount());
                     }
                 }
             }
@@ -416,7 +416,7 @@ namespace AunpEx.Item
             this.chargeItem.setCount(chargeCount);
             if (count > 0)
             {
-                 return sendItemDataPacket(1, Math.Abs(count), getTime());
+                return sendItemDataPacket(1, Math.Abs(count), getTime());
             }
             else if (count < 0)
             {

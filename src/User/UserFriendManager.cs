@@ -42,7 +42,7 @@ namespace AunpEx.User
         private event onUserFriendManageResult mCallbackResult;
 
         public UserFriendManager()
-        { 
+        {
             mFriend = new Hashtable();
         }
 
@@ -61,7 +61,7 @@ namespace AunpEx.User
             {
                 friendCount++;
             }
-                return friendCount;
+            return friendCount;
         }
 
         public bool AddFriend(string loginid, string nickname, string imgurl)
@@ -297,7 +297,7 @@ namespace AunpEx.User
             UserFriendsDataPacket packet = new UserFriendsDataPacket();
             packet.setmCallbackResult(this.onCallbackResult);
             packet.setAuthId(mAuthID);
-            for (int i = 0; i < list.Count ; i++ )
+            for (int i = 0; i < list.Count; i++)
             {
                 BaseUser user = (BaseUser)list[i];
                 packet.addFriend(user.LoginID);
