@@ -203,7 +203,6 @@ namespace AunpEx.User
                     return;
                 }
 
-                // The tag set on the request tells additions (0) apart from removals.
                 UserInfoPacket userPacket = packet as UserInfoPacket;
 
                 if (mMyInfo == null)
