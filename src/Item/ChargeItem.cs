@@ -64,7 +64,7 @@ namespace AunpEx.Item
         private bool isLoad;
 
         #endregion
-        public ChargeItem(String authid, BaseItem chargeItem,
+        public ChargeItem(string authid, BaseItem chargeItem,
             BaseItem timeItem, int chargeSec, long itemMaxCount)
         {
 

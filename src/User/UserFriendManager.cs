@@ -158,7 +158,7 @@ namespace AunpEx.User
             {
                 // Errors are logged here; each branch below then reports its failure to the
                 // caller.
-                Log.d("UserFriendManager CALLBACK ERROR" ,Util.parseString(packet.getError()));
+                Log.d("UserFriendManager CALLBACK ERROR", Util.parseString(packet.getError()));
             }
             if (packet.getElementName().Equals("userfriendsinfo"))
             {
